@@ -1,0 +1,240 @@
+using Rhino;
+using System.Drawing;
+using Rhino.DocObjects;
+using Rhino.DocObjects.Tables;
+using Rhino.Commands;
+using Rhino.Geometry;
+using System.Windows.Media.Animation;
+using System.Security.Cryptography;
+using System;
+
+namespace Child_Respiratory_Mask_Configurator.ViewModels
+{
+  public class ViewManager
+  {
+    public class Layers
+    {
+      #region Create Layers
+
+      // CREATE LAYERS METHODS
+
+      /// <summary>
+      /// Create Landmark Objects Layer
+      /// </summary>
+      public static int LandmarkObjectsLayer()
+      {
+        var landmarks = -1;
+        if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName, 0) != null)
+        {
+          return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName, 0).Index;
+        }
+        else
+        {
+          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
+          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName;
+          pcLayer.IsVisible = true;
+          pcLayer.IsLocked = false;
+          pcLayer.Color = ViewManager.Colors.Turqoise;
+   
+
+          landmarks = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          if (landmarks < 0)
+          {
+            return landmarks;
+          }
+          else
+          {
+            return landmarks;
+          }
+        }
+      }
+
+      /// <summary>
+      /// Create Scan Object Layer
+      /// </summary>
+      public static int ScanObjectsLayer()
+      {
+        var scanObjectsLayer = -1;
+        if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName, 0) != null)
+        {
+          return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName, 0).Index;
+        }
+        else
+        {
+          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
+          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName;
+          pcLayer.IsVisible = true;
+          pcLayer.IsLocked = false;
+          pcLayer.Color = ViewManager.Colors.Grey;
+
+
+          scanObjectsLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          if (scanObjectsLayer < 0)
+          {
+            return scanObjectsLayer;
+          }
+          else
+          {
+            return scanObjectsLayer;
+          }
+        }
+      }
+
+      /// <summary>
+      /// Create Curve Preview Layer
+      /// </summary>
+      public static int CurvePreviewLayer()
+      {
+        var curvePreview = -1;
+        if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName, 0) != null)
+        {
+          return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName, 0).Index;
+        }
+        else
+        {
+          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
+          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName;
+          pcLayer.IsVisible = true;
+          pcLayer.IsLocked = false;
+          pcLayer.Color = ViewManager.Colors.OffBlack;
+
+
+          curvePreview = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          if (curvePreview < 0)
+          {
+            return curvePreview;
+          }
+          else
+          {
+            return curvePreview;
+          }
+        }
+      }
+
+      /// <summary>
+      /// Create Cushion Layer
+      /// </summary>
+      public static int CushionLayer()
+      {
+        var cushionLayer = -1;
+        if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName, 0) != null)
+        {
+          return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName, 0).Index;
+        }
+        else
+        {
+          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
+          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName;
+          pcLayer.IsVisible = true;
+          pcLayer.IsLocked = false;
+          pcLayer.Color = System.Drawing.Color.Black;
+
+
+          cushionLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          if (cushionLayer < 0)
+          {
+            return cushionLayer;
+          }
+          else
+          {
+            return cushionLayer;
+          }
+        }
+      }
+
+      /// <summary>
+      /// Create Debug Layer
+      /// </summary>
+      public static int DebugLayer()
+      {
+        var debugLayer = -1;
+        if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName, 0) != null)
+        {
+          return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName, 0).Index;
+        }
+        else
+        {
+          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
+          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName;
+          pcLayer.IsVisible = true;
+          pcLayer.IsLocked = false;
+          pcLayer.Color = System.Drawing.Color.Black;
+
+
+          debugLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          if (debugLayer < 0)
+          {
+            return debugLayer;
+          }
+          else
+          {
+            return debugLayer;
+          }
+        }
+      }
+      #endregion Create Layers - End
+    }
+
+    public class Colors
+    {
+      public Colors()
+      {
+
+      }
+      public static System.Drawing.Color Turqoise = System.Drawing.Color.FromArgb(6, 118, 141);
+      public static System.Drawing.Color Grey = System.Drawing.Color.FromArgb(180, 180, 180);
+      public static System.Drawing.Color OffBlack = System.Drawing.Color.FromArgb(25, 25, 25);
+    }
+
+    public class Materials
+    {
+      #region Create Materials
+      // Create Materials 
+
+      /// <summary>
+      /// Create Turqoise semi transparent material.
+      /// </summary>
+      public static int TurqoiseSemiTrans()
+      {
+        var materialTurqoise = RhinoDoc.ActiveDoc.Materials.Add(); // Turqoise 
+        Rhino.DocObjects.Material TurqoiseSemiTrans = RhinoDoc.ActiveDoc.Materials[materialTurqoise];
+        TurqoiseSemiTrans.Name = "CRMC_Plugin_TurqoiseSemiTrans";
+        TurqoiseSemiTrans.DiffuseColor = ViewManager.Colors.Turqoise;
+        TurqoiseSemiTrans.Transparency = 0.30;
+        TurqoiseSemiTrans.CommitChanges();
+        return materialTurqoise;
+      }
+
+      /// <summary>
+      /// Create Grey opaque material.
+      /// </summary>
+      public static int GreyOpaque()
+      {
+        var materialGrey = RhinoDoc.ActiveDoc.Materials.Add(); // Grey
+        Rhino.DocObjects.Material GreySemiTrans = RhinoDoc.ActiveDoc.Materials[materialGrey];
+        GreySemiTrans.Name = "CRMC_Plugin_TurqoiseSemiTrans";
+        GreySemiTrans.DiffuseColor = ViewManager.Colors.Grey;
+        GreySemiTrans.CommitChanges();
+        return materialGrey;
+      }
+
+      #endregion Create Materials - End
+    }
+
+    public class Camera
+    {
+      public static void ZoomToScan()
+      {
+        Rhino.RhinoApp.RunScript("_Zoom _All _Extents", false);
+      }
+    }
+
+    public class RenderMode
+    {
+      public static void SetRenderedMode()
+      {
+        Rhino.RhinoApp.RunScript("_SetDisplayMode _Viewport=All _Mode=Rendered", false);
+      }
+    }
+  }
+}
