@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Intrinsics.Arm;
 using System.Windows.Forms;
 using Child_Respiratory_Mask_Configurator.Models;
 using Child_Respiratory_Mask_Configurator.ViewModels;
@@ -18,7 +17,6 @@ using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 using Rhino.Geometry.Intersect;
 
-using Child_Respiratory_Mask_Configurator.Utility;
 using System.ComponentModel.Design;
 using System.Reflection;
 using Rhino.Commands;
