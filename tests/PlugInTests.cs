@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Child_Respiratory_Mask_Configurator;
 using Child_Respiratory_Mask_Configurator.Models;
 using Rhino.PlugIns;
 using Xunit;
@@ -9,21 +8,36 @@ namespace Child_Respiratory_Mask_Configurator.Tests
 {
     public class PlugInTests
     {
+        public PlugInTests() { Host.Start(); }
+
         [Fact]
         public void LoadingRunsOnLoadAndRegistersThePlugIn()
         {
-            Host.Load();
-            var id = PlugIn.IdFromName("Child Respiratory Mask Configurator");
-            Assert.NotEqual(Guid.Empty, id);
-        }
-    }
+            Cushion.ExtrusionThickness = Cushion.FaceFlangeThickness = Cushion.FaceFlangeAngle = 9;
 
-    static class Host
-    {
-        static bool loaded;
-        public static void Load()
+            Assert.True(PlugIn.LoadPlugIn(Host.PlugInPath, out Guid id));
+
+            Assert.Equal((2.0, 3.0, 0.0), (Cushion.ExtrusionThickness, Cushion.FaceFlangeThickness, Cushion.FaceFlangeAngle));
+            Assert.Equal(id, PlugIn.IdFromName("Child Respiratory Mask Configurator"));
+            var plugIn = PlugIn.Find(id);
+            Assert.IsAssignableFrom<ChildRespiratoryMaskConfiguratorPlugIn>(plugIn);
+            Assert.Equal(Path.GetFullPath(Host.PlugInPath), plugIn.Assembly.Location);
+        }
+
+        [Fact]
+        public void SlidersKeepTheCushionValuesInTheSettings()
         {
-            if (!loaded) loaded = PlugIn.LoadPlugIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Child_Respiratory_Mask_Configurator.rhp"), out _);
+            Cushion.ExtrusionThickness = 1.5;
+            Cushion.FaceFlangeThickness = 2.5;
+            Cushion.FaceFlangeAngle = 12.5;
+            var plugIn = (ChildRespiratoryMaskConfiguratorPlugIn)PlugIn.Find(PlugIn.IdFromName("Child Respiratory Mask Configurator"));
+
+            plugIn.SaveSettings2();
+
+            Assert.True(plugIn.Settings.TryGetDouble("ExtrusionThickness", out double extrusion));
+            Assert.True(plugIn.Settings.TryGetDouble("FaceFlangeThickness", out double thickness));
+            Assert.True(plugIn.Settings.TryGetDouble("FaceFlangeAngle", out double angle));
+            Assert.Equal((1.5, 2.5, 12.5), (extrusion, thickness, angle));
         }
     }
 }
