@@ -177,7 +177,31 @@ namespace Rhino.Geometry
                 side.Unitize();
                 result.Add(Points[i] + side * distance);
             }
-            return new Curve[] { new NurbsCurve(result) };
+            return new Curve[] { new NurbsCurve(RemoveLoops(result, plane, closed)) };
+        }
+
+        /// <summary>Cuts the loops that an offset makes where it crosses itself, as seen in the plane.</summary>
+        static List<Point3d> RemoveLoops(List<Point3d> points, Plane plane, bool closed)
+        {
+            for (int i = 0; i + 1 < points.Count; i++)
+            {
+                var p = points.Select(plane.Coordinates).ToList();
+                for (int j = points.Count - 2; j > i + 1; j--)
+                {
+                    if (closed && i == 0 && j == points.Count - 2) continue;
+                    double[] r = { p[i + 1][0] - p[i][0], p[i + 1][1] - p[i][1] }, s = { p[j + 1][0] - p[j][0], p[j + 1][1] - p[j][1] }, q = { p[j][0] - p[i][0], p[j][1] - p[i][1] };
+                    double denominator = r[0] * s[1] - r[1] * s[0];
+                    if (Math.Abs(denominator) < 1e-12) continue;
+                    double t = (q[0] * s[1] - q[1] * s[0]) / denominator, u = (q[0] * r[1] - q[1] * r[0]) / denominator;
+                    if (t < 0 || t > 1 || u < 0 || u > 1) continue;
+                    var crossing = new[] { points[i] + (points[i + 1] - points[i]) * t };
+                    bool inner = !closed || 2 * (j - i) < points.Count;
+                    points = inner ? points.Take(i + 1).Concat(crossing).Concat(points.Skip(j + 1)).ToList() : crossing.Concat(points.Skip(i + 1).Take(j - i)).Concat(crossing).ToList();
+                    if (!inner) i = -1;
+                    break;
+                }
+            }
+            return points;
         }
 
         public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
@@ -239,16 +263,17 @@ namespace Rhino.Geometry
             return new NurbsCurve(Enumerable.Range(0, 33).Select(k => center + (u * Math.Cos(sweep * k / 32) + v * Math.Sin(sweep * k / 32)) * radius));
         }
 
-        /// <summary>Trims both curves back from their corner near the picked points and joins them by an arc of the radius.</summary>
+        /// <summary>Trims both curves back from their corner near the picked points and joins them by a smooth arc of about the radius.</summary>
         public static Curve[] CreateFilletCurves(Curve curve0, Point3d point0, Curve curve1, Point3d point1, double radius, bool join, bool trim, bool arcExtension, double tolerance, double angleTolerance)
         {
+            // The corner: the closest pair of vertices, the pair nearer the picked points where several touch.
             int i0 = 0, i1 = 0;
             double best = double.MaxValue;
             for (int a = 0; a < curve0.Points.Count; a++)
             {
                 for (int b = 0; b < curve1.Points.Count; b++)
                 {
-                    double distance = curve0.Points[a].DistanceTo(curve1.Points[b]);
+                    double distance = curve0.Points[a].DistanceTo(curve1.Points[b]) + 1e-6 * (curve0.Points[a].DistanceTo(point0) + curve1.Points[b].DistanceTo(point1));
                     if (distance < best) { best = distance; i0 = a; i1 = b; }
                 }
             }
@@ -260,17 +285,12 @@ namespace Rhino.Geometry
             d0.Unitize();
             d1.Unitize();
             double trimLength = radius / Math.Tan(Math.Acos(Math.Max(-1, Math.Min(1, d0 * d1))) / 2);
-            Point3d start = curve0.PointAt(c0 + s0 * trimLength), end = curve1.PointAt(c1 + s1 * trimLength);
-            var toEnd = end - start;
-            var perpendicular = toEnd - d0 * (toEnd * d0);
-            perpendicular.Unitize();
-            var center = start + perpendicular * radius;
-            var middle = (start - center) + (end - center);
-            middle.Unitize();
-            var arc = ArcFrom(center, start, center + middle * radius, end, Vector3d.CrossProduct(d0, d1));
+            double t0 = c0 + s0 * trimLength, t1 = c1 + s1 * trimLength;
+            Point3d start = curve0.PointAt(t0), end = curve1.PointAt(t1);
+            var arc = CreateInterpolatedCurve(new[] { start, end }, 3, CurveKnotStyle.Uniform, curve0.PointAt(t0 - s0 * 0.1) - start, curve1.PointAt(t1 + s1 * 0.1) - end);
 
-            var part0 = s0 > 0 ? curve0.Trim(c0 + trimLength, curve0.GetLength()) : curve0.Trim(0, c0 - trimLength);
-            var part1 = s1 > 0 ? curve1.Trim(c1 + trimLength, curve1.GetLength()) : curve1.Trim(0, c1 - trimLength);
+            var part0 = s0 > 0 ? curve0.Trim(t0, curve0.GetLength()) : curve0.Trim(0, t0);
+            var part1 = s1 > 0 ? curve1.Trim(t1, curve1.GetLength()) : curve1.Trim(0, t1);
             if (s0 > 0) part0.Reverse();
             if (s1 < 0) part1.Reverse();
             if (!join) return new Curve[] { part0, arc, part1 };
