@@ -202,7 +202,6 @@ namespace Rhino.DocObjects.Tables
     public class LayerTable
     {
         internal readonly List<Layer> Items = new List<Layer> { new Layer { Name = "Default", Index = 0 } };
-        public int Count => Items.Count;
         public Layer this[int index] => Items[index];
         public Layer FindName(string layerName, int startIndex) => Items.Skip(Math.Max(0, startIndex)).FirstOrDefault(l => l.Name == layerName);
 

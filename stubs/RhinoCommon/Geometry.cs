@@ -109,7 +109,7 @@ namespace Rhino.Geometry
     {
         public Plane(Plane other) { this = other; }
         Plane(Vector3d xAxis, Vector3d yAxis) { Origin = Point3d.Origin; XAxis = xAxis; YAxis = yAxis; }
-        public Point3d Origin { get; set; }
+        public Point3d Origin { get; }
         public Vector3d XAxis { get; }
         public Vector3d YAxis { get; }
         public Vector3d ZAxis => Vector3d.CrossProduct(XAxis, YAxis);
