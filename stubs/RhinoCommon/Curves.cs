@@ -249,20 +249,6 @@ namespace Rhino.Geometry
             return v * length;
         }
 
-        /// <summary>The arc about the centre from start to end through the side of interior, as a polyline.</summary>
-        internal static NurbsCurve ArcFrom(Point3d center, Point3d start, Point3d interior, Point3d end, Vector3d normal)
-        {
-            var u = start - center;
-            double radius = u.Length;
-            u.Unitize();
-            normal.Unitize();
-            var v = Vector3d.CrossProduct(normal, u);
-            double Angle(Point3d p) { double a = Math.Atan2((p - center) * v, (p - center) * u); return a < 0 ? a + 2 * Math.PI : a; }
-            double sweep = Angle(end);
-            if (Angle(interior) > sweep) sweep -= 2 * Math.PI;
-            return new NurbsCurve(Enumerable.Range(0, 33).Select(k => center + (u * Math.Cos(sweep * k / 32) + v * Math.Sin(sweep * k / 32)) * radius));
-        }
-
         /// <summary>Trims both curves back from their corner near the picked points and joins them by a smooth arc of about the radius.</summary>
         public static Curve[] CreateFilletCurves(Curve curve0, Point3d point0, Curve curve1, Point3d point1, double radius, bool join, bool trim, bool arcExtension, double tolerance, double angleTolerance)
         {

@@ -156,7 +156,15 @@ namespace Rhino.Geometry
         {
             Vector3d a = start - end, b = interior - end, n = Vector3d.CrossProduct(a, b);
             var center = end + Vector3d.CrossProduct((b * (a * a)) - (a * (b * b)), n) * (1 / (2 * (n * n)));
-            return Curve.ArcFrom(center, start, interior, end, n);
+            var u = start - center;
+            double radius = u.Length;
+            u.Unitize();
+            n.Unitize();
+            var v = Vector3d.CrossProduct(n, u);
+            double Angle(Point3d p) { double angle = Math.Atan2((p - center) * v, (p - center) * u); return angle < 0 ? angle + 2 * Math.PI : angle; }
+            double sweep = Angle(end);
+            if (Angle(interior) > sweep) sweep -= 2 * Math.PI;
+            return new NurbsCurve(Enumerable.Range(0, 33).Select(k => center + (u * Math.Cos(sweep * k / 32) + v * Math.Sin(sweep * k / 32)) * radius));
         }
     }
 
