@@ -69,6 +69,32 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         }
 
         [Fact]
+        public void OpenedScanWithoutLandmarksLeavesThemNotSetSoAlignScanMovesNothing()
+        {
+            Face.Import(false);
+            Scan.ProcessScan();
+            var file = Host.TempFile(".3dm");
+            Host.Type(file);
+            IO.Save();
+            RhinoApp.RunScript("_New", false);
+            Host.Type(file);
+            IO.OpenScan();
+            Scan.ReadScanIDFromFile();
+
+            Assert.False(Landmarks.ReadLandmarksFromFile());
+
+            foreach (var landmark in Face.Landmarks.Take(3))
+            {
+                var p = Face.At(landmark.Value[0], landmark.Value[1], 1);
+                Host.Type(FormattableString.Invariant($"{p.X},{p.Y},{p.Z}"));
+                Landmarks.SetLandmarkPoint(landmark.Key);
+            }
+            var before = RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID).GetBoundingBox(true).Center;
+            Assert.Contains("Landmarks not complete", Host.Output(Transformations.AlignScan));
+            Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID).GetBoundingBox(true).Center);
+        }
+
+        [Fact]
         public void ExportCushionWritesTheCushionToTheFileNamed()
         {
             var file = Host.TempFile(".3dm");

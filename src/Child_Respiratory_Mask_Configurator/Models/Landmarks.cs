@@ -91,10 +91,10 @@ namespace Child_Respiratory_Mask_Configurator.Models
         /// Reads a single landmark coordinate from the active Rhino document.
         /// </summary>
         /// <param name="name">The name of the landmark object to read.</param>
-        /// <returns>The 3D point of the landmark or Point3d.Unset if not found or ambiguous.</returns>
+        /// <returns>The 3D point of the landmark or Point3d.Origin if not found or ambiguous.</returns>
         public static Point3d ReadOneLandmark(string name)
         {
-            Point3d found = Point3d.Unset;
+            Point3d found = Point3d.Origin;
 
             ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
             settings.NameFilter = name;
