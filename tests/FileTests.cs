@@ -83,12 +83,7 @@ namespace Child_Respiratory_Mask_Configurator.Tests
 
             Assert.False(Landmarks.ReadLandmarksFromFile());
 
-            foreach (var landmark in Face.Landmarks.Take(3))
-            {
-                var p = Face.At(landmark.Value[0], landmark.Value[1], 1);
-                Host.Type(FormattableString.Invariant($"{p.X},{p.Y},{p.Z}"));
-                Landmarks.SetLandmarkPoint(landmark.Key);
-            }
+            Face.SetLandmarks(3);
             var before = RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID).GetBoundingBox(true).Center;
             Assert.Contains("Landmarks not complete", Host.Output(Transformations.AlignScan));
             Assert.Equal(before, RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID).GetBoundingBox(true).Center);

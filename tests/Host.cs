@@ -102,7 +102,13 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         public static void CleanAndSetLandmarks()
         {
             Models.Scan.ProcessScan();
-            foreach (var landmark in Landmarks)
+            SetLandmarks(Landmarks.Count);
+        }
+
+        /// <summary>The first landmark buttons, each with a point typed just in front of the face.</summary>
+        public static void SetLandmarks(int count)
+        {
+            foreach (var landmark in Landmarks.Take(count))
             {
                 var p = At(landmark.Value[0], landmark.Value[1], 1);
                 Host.Type(FormattableString.Invariant($"{p.X},{p.Y},{p.Z}"));
