@@ -17,6 +17,7 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         public void CleanScanKeepsTheLargestMeshAndAddsTheRemeshedCopy()
         {
             Face.Import();
+            RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(-200, 0, 0), 5), 8, 8), new ObjectAttributes()); // a copy of a noise mesh: equal volumes
             Scan.ProcessScan();
 
             var original = Assert.Single(Host.Objects(Settings.Names.ScanSourceObjectName));

@@ -189,7 +189,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 {                   
                     BoundingBox bb = meshList[i].GetBoundingBox(true);
                     boxList.Add(bb.Volume); 
-                    distListRhino.Add(bb.Volume, GUIDlist[i]); //Couple the index of the bbox with the GUID of the object
+                    distListRhino.Add((bb.Volume, i), GUIDlist[i]); //Couple the bbox volume (and index, for equal volumes) with the GUID of the object
   
                 }
 
