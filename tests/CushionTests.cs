@@ -71,15 +71,31 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         }
 
         [Fact]
-        public void FaceCurvesThatMissTheScanAreNotAdded()
+        public void FaceCurvesThatMissTheScanAreNotAddedNorUsedByTheCushion()
         {
             AlignedFace();
+            Cushion.GenerateFaceCurves2();
             Scan.ProcessedScanGUID = RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(500, 0, 0), 5), 8, 8), new ObjectAttributes());
 
             Assert.Contains("Projection missed Scan", Host.Output(Cushion.GenerateFaceCurves2));
 
             var layer = RhinoDoc.ActiveDoc.Layers.FindName(Settings.Names.CurvePreviewLayerName, 0).Index;
             Assert.Empty(RhinoDoc.ActiveDoc.Objects.GetObjectList(new ObjectEnumeratorSettings { LayerIndexFilter = layer }));
+            Cushion.CalculateSubDCushion2();
+            Cushion.CalculateSubDCushion();
+            Assert.Empty(Host.Objects(Settings.Names.CushionObjectName));
+        }
+
+        [Fact]
+        public void FaceCurvesWithoutLandmarksReportTheFailureAndLeaveNoCushion()
+        {
+            AlignedFace();
+            Cushion.GenerateFaceCurves2();
+            Landmarks.ResetAndRemoveLandmarkPoints();
+
+            Assert.Contains("Generating face curves failed", Host.Output(Cushion.CalculateSubDCushion2));
+
+            Assert.Empty(Host.Objects(Settings.Names.CushionObjectName));
         }
 
         [Fact]

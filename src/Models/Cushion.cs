@@ -139,6 +139,7 @@ public class Cushion
     {
         ClearCurveLayer();
         ClearCushionLayer();
+        ProjectedFaceCurve = ProjectedFaceFlangeWidthCurve = null; // No curves of an earlier run are kept: their previews were just cleared
         double ModelAbsoluteTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
         RhinoApp.WriteLine("Searching for GUID : " + Scan.ProcessedScanGUID);
         ProcessedScanMesh = (Mesh)RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID);
@@ -167,12 +168,12 @@ public class Cushion
             // Project Face Curve
 
             ProjectedFaceCurve = ProjectCurve(FaceCurve, ProcessedScanMesh, new Vector3d(0, 1, 0));
-            ProjectedFaceCurve = SeamOnYZ(ProjectedFaceCurve);
             if (ProjectedFaceCurve == null)
             {
                 RhinoApp.WriteLine("ProjectedFaceCurve is null");
                 return;
             }
+            ProjectedFaceCurve = SeamOnYZ(ProjectedFaceCurve);
             ObjectAttributes att = new ObjectAttributes { LayerIndex = ViewManager.Layers.CurvePreviewLayer(), Name = "ProjectedFaceCurve" };
             RhinoDoc.ActiveDoc.Objects.AddCurve(ProjectedFaceCurve, att);
             RhinoDoc.ActiveDoc.Views.Redraw();
@@ -180,20 +181,20 @@ public class Cushion
             // Project Face Flange Width Curve
 
             ProjectedFaceFlangeWidthCurve = ProjectCurve(FaceFlangeWidthCurve, ProcessedScanMesh, new Vector3d(0, 1, 0));
-            ProjectedFaceFlangeWidthCurve = SeamOnYZ(ProjectedFaceFlangeWidthCurve);
             if (ProjectedFaceFlangeWidthCurve == null)
             {
                 RhinoApp.WriteLine("Projected Face Flange Width Curve is null");
                 return;
             }
+            ProjectedFaceFlangeWidthCurve = SeamOnYZ(ProjectedFaceFlangeWidthCurve);
             ObjectAttributes att2 = new ObjectAttributes { LayerIndex = ViewManager.Layers.CurvePreviewLayer(), Name = "ProjectedFaceFlangeWidthCurve" };
             RhinoDoc.ActiveDoc.Objects.AddCurve(ProjectedFaceFlangeWidthCurve, att2);
             RhinoDoc.ActiveDoc.Views.Redraw();
 
         }
-        catch
+        catch (Exception e)
         {
-
+            RhinoApp.WriteLine("Generating face curves failed : " + e.Message);
         }
     }
 
@@ -732,6 +733,10 @@ public class Cushion
 
 
         RhinoApp.WriteLine("Calculating SubD Cushion");
+        if (ProjectedFaceCurve == null || ProjectedFaceFlangeWidthCurve == null)
+        {
+            return;
+        }
 
         // Create SubD Face
         NurbsCurve faceCurveNurbs = ProjectedFaceCurve.ToNurbsCurve().Rebuild(100, 3, true);
@@ -1024,6 +1029,10 @@ public class Cushion
 
 
         RhinoApp.WriteLine("Calculating SubD Cushion");
+        if (ProjectedFaceCurve == null || ProjectedFaceFlangeWidthCurve == null)
+        {
+            return;
+        }
 
 
 
@@ -1475,7 +1484,7 @@ public class Cushion
                 n++;
             }
 
-            returnCurve = (Curve)ProjCurveSortedList.GetByIndex(0);
+            returnCurve = ProjCurveSortedList.Count > 0 ? (Curve)ProjCurveSortedList.GetByIndex(0) : null;
 
         }
         else if (ProjCurveList.Count == 1)
