@@ -138,6 +138,9 @@ namespace Child_Respiratory_Mask_Configurator.Tests
             Assert.Equal(Point3d.Origin, Landmarks.Glabella);
             Assert.False(Landmarks.LandmarksComplete());
             Assert.DoesNotContain(Host.Objects(), o => o.Name != null && o.Name.StartsWith("CMRC_Plugin_Landmark_"));
+
+            RhinoApp.RunScript("_New", false);
+            Assert.Contains("Couldn't find Originalscan", Host.Output(Scan.SetScanDisplayMode));
         }
     }
 }

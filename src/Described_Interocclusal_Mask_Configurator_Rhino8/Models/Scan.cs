@@ -48,6 +48,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 List<Guid> SourceScanIDList = new List<Guid>();
                 List<RhinoObject> rObjectList = new List<RhinoObject>();
                 List<string> fileNameList = new List<string>();
+                SourceScanGUID = ProcessedScanGUID = Guid.Empty; //Ids of an earlier document don't hold in this one
 
                 foreach (RhinoObject obj in RhinoDoc.ActiveDoc.Objects.GetObjectList(enSettings))
                 {
@@ -79,6 +80,11 @@ namespace Child_Respiratory_Mask_Configurator.Models
             if ((RhinoDoc.ActiveDoc != null) && (SourceScanGUID != Guid.Empty))
             {
                 RhinoObject scanObject = RhinoDoc.ActiveDoc.Objects.FindId(SourceScanGUID);
+                if (scanObject == null)
+                {
+                    Rhino.RhinoApp.WriteLine("Couldn't find Originalscan with GUID :" + SourceScanGUID.ToString());
+                    return;
+                }
                 //Set its color in a bit
                 scanObject.Attributes.LayerIndex = ViewManager.Layers.ScanObjectsLayer();
                 scanObject.Attributes.ObjectColor = ViewManager.Colors.Grey;
