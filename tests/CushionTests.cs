@@ -99,6 +99,20 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         }
 
         [Fact]
+        public void EarlierCushionStepsGiveNothingForTooFewCrossingsOrSplitPieces()
+        {
+            AlignedFace();
+            Cushion.GenerateFaceCurves2();
+            Cushion.BaseCurve = RefCurves.GetCurve(Cushion.ChosenSize);
+            var away = Cushion.ProjectedFaceCurve.DuplicateCurve();
+            away.Translate(new Vector3d(500, 0, 0));
+
+            Assert.Empty(Cushion.CreateAngledCrossSectionsOnYZ(Cushion.ProjectedFaceCurve, away, 0));
+            Assert.Empty(Cushion.CreateAngledCrossSectionsOnYZ(away, away, 0));
+            Assert.Null(Cushion.GenerateFaceFlangeOffsetSurface(SubD.CreateFromMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(500, 0, 0), 5), 8, 8)).ToBrep()));
+        }
+
+        [Fact]
         public void SizeAdviceIsTheReferenceClosestInWidthAndHeight()
         {
             AlignedFace();

@@ -413,7 +413,12 @@ public class Cushion
         CopyOfBaseCurve = MatchDirectionAndStartPoint(CopyOfBaseCurve);
 
         Brep[] pieces = OffsetSrf.Split(new List<GeometryBase> { CopyOfFaceFlangeWidthCurve, CopyOfBaseCurve }, new Vector3d(0, 1, 0), true, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-        Brep OffsetSrfSplitted = pieces[1];
+        Brep OffsetSrfSplitted = pieces != null && pieces.Length > 1 ? pieces[1] : null;
+        if (OffsetSrfSplitted == null)
+        {
+            RhinoApp.WriteLine("Offsetting FaceFlangeOffsetSurface failed.");
+            return null;
+        }
 
         SortedList sortedList = new SortedList();
         RhinoApp.WriteLine("Edges : " + OffsetSrfSplitted.Edges.Count);
@@ -430,11 +435,6 @@ public class Cushion
             OffsetInsideCrv = (Curve)sortedList.GetByIndex(1);
 
             OffsetOutsideCrv = (Curve)sortedList.GetByIndex(2);
-        }
-        if (OffsetSrfSplitted == null)
-        {
-            RhinoApp.WriteLine("Offsetting FaceFlangeOffsetSurface failed.");
-            return null;
         }
 
         if (DebugMode)
@@ -1316,6 +1316,12 @@ public class Cushion
         if (InputCurveAPoints.Count != InputCurveBPoints.Count)
         {
             RhinoApp.WriteLine("CrossSections amount do not match");
+            return returnCrvs;
+        }
+        else if (InputCurveAPoints.Count < 2)
+        {
+            RhinoApp.WriteLine("Expected different amount of CrossSection points");
+            return returnCrvs;
         }
         else
         {
