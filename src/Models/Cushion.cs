@@ -219,7 +219,7 @@ public class Cushion
         Point3d CheilionLeftZX = new Point3d(Landmarks.CheilionLeft.X + Cushion.FaceFlangeWidth + 4, 0, Landmarks.CheilionLeft.Z);
         Point3d CheilionRightZX = new Point3d(Landmarks.CheilionRight.X - Cushion.FaceFlangeWidth - 4, 0, Landmarks.CheilionRight.Z);
         Point3d PogonionZX = new Point3d(Landmarks.Pogonion.X, 0, Landmarks.Pogonion.Z);
-        double LowestZ = ((CheilionLeftZX.Z - CheilionRightZX.Z) / 2) + CheilionLeftZX.Z;
+        double LowestZ = ((CheilionRightZX.Z - CheilionLeftZX.Z) / 2) + CheilionLeftZX.Z;
         double AdjustedZ = LowestZ + (0.8 * (PogonionZX.Z - LowestZ));
         Point3d PogonionZX2 = new Point3d(Landmarks.Pogonion.X, 0, AdjustedZ);
         Point3d NasalAlaLeftZX2 = new Point3d(NasalAlaLeftZX.X + Cushion.FaceFlangeWidth, 0, NasalAlaLeftZX.Z + Cushion.FaceFlangeWidth);
@@ -405,8 +405,8 @@ public class Cushion
 
         Curve CopyOfBaseCurve = CreateOffsetCurve(FaceCurve, Plane.WorldZX, ExtrusionThickness, false);
 
-        CopyOfFaceFlangeWidthCurve.Rebuild(100, 3, false);
-        CopyOfBaseCurve.Rebuild(100, 3, false);
+        CopyOfFaceFlangeWidthCurve = CopyOfFaceFlangeWidthCurve.Rebuild(100, 3, false);
+        CopyOfBaseCurve = CopyOfBaseCurve.Rebuild(100, 3, false);
 
 
         CopyOfFaceFlangeWidthCurve = MatchDirectionAndStartPoint(CopyOfFaceFlangeWidthCurve);
@@ -513,11 +513,11 @@ public class Cushion
 
         double HalfHolderFlangeWidth = HolderFlangeWidth;
         Curve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HalfHolderFlangeWidth, true);
-        HolderFlangeOutsideCurve.Rebuild(100, 3, false);
+        HolderFlangeOutsideCurve = HolderFlangeOutsideCurve.Rebuild(100, 3, false);
         HolderFlangeOutsideCurve = MatchDirectionAndStartPoint(HolderFlangeOutsideCurve);
 
         Curve ExtrusionWidthCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, ExtrusionThickness, false);
-        ExtrusionWidthCurve.Rebuild(100, 3, false);
+        ExtrusionWidthCurve = ExtrusionWidthCurve.Rebuild(100, 3, false);
         ExtrusionWidthCurve = MatchDirectionAndStartPoint(ExtrusionWidthCurve);
 
         List<Curve> OutsideFlangeCrossSections = CreateCrossSectionsOnYZ(HolderFlangeOutsideCurve, ExtrusionWidthCurve);
@@ -525,20 +525,20 @@ public class Cushion
 
 
         Curve DuplicateExtrusionWidthCurve = HolderFlangeOutsideCurve.DuplicateCurve();
-        DuplicateExtrusionWidthCurve.Rebuild(100, 3, false);
+        DuplicateExtrusionWidthCurve = DuplicateExtrusionWidthCurve.Rebuild(100, 3, false);
         DuplicateExtrusionWidthCurve.Translate(new Vector3d(0, HolderFlangeThickness, 0));
         List<Curve> HolderFlangeTopCrossSections = CreateCrossSectionsOnYZ(DuplicateExtrusionWidthCurve, HolderFlangeOutsideCurve);
         Brep HolderFlangeTopSurface = Brep.CreateFromSweep(DuplicateExtrusionWidthCurve, HolderFlangeOutsideCurve, HolderFlangeTopCrossSections, true, 0.1)[0];
 
         Curve DuplicateBaseCurve = BaseCurve.DuplicateCurve();
-        DuplicateBaseCurve.Rebuild(100, 3, false);
+        DuplicateBaseCurve = DuplicateBaseCurve.Rebuild(100, 3, false);
         DuplicateBaseCurve.Translate(new Vector3d(0, HolderFlangeThickness, 0));
         List<Curve> HolderFlangeMiddleCrossCrossSections = CreateCrossSectionsOnYZ(DuplicateExtrusionWidthCurve, DuplicateBaseCurve);
         Brep HolderFlangeMiddleSurface = Brep.CreateFromSweep(DuplicateExtrusionWidthCurve, DuplicateBaseCurve, HolderFlangeMiddleCrossCrossSections, true, 0.1)[0];
 
 
         Curve DuplicateBaseCurve2 = ExtrusionWidthCurve.DuplicateCurve();
-        DuplicateBaseCurve2.Rebuild(100, 3, false);
+        DuplicateBaseCurve2 = DuplicateBaseCurve2.Rebuild(100, 3, false);
         DuplicateBaseCurve2.Translate(new Vector3d(0, HolderFlangeThickness, 0));
 
         List<Curve> HolderFlangeMiddleCurveCrossCrossSections = CreateCrossSectionsOnYZ(ExtrusionWidthCurve, DuplicateBaseCurve2);
@@ -974,11 +974,17 @@ public class Cushion
         foreach (Curve c in holderFlangeTopHolder)
         {
             nurbsHolderFlangeTopHolder.Add(NurbsCurve.CreateSubDFriendly(c));
-            RhinoDoc.ActiveDoc.Objects.AddCurve((Curve)c.ToNurbsCurve());
+            if (DebugMode)
+            {
+                RhinoDoc.ActiveDoc.Objects.AddCurve((Curve)c.ToNurbsCurve());
+            }
         }
 
-        RhinoDoc.ActiveDoc.Objects.AddCurve(DuplicateBaseCurve2);
-        RhinoDoc.ActiveDoc.Objects.AddCurve(faceFlangeHoleCurve);
+        if (DebugMode)
+        {
+            RhinoDoc.ActiveDoc.Objects.AddCurve(DuplicateBaseCurve2);
+            RhinoDoc.ActiveDoc.Objects.AddCurve(faceFlangeHoleCurve);
+        }
 
 
         // Create Extrusion Outside

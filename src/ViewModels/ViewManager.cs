@@ -212,7 +212,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       {
         var materialGrey = RhinoDoc.ActiveDoc.Materials.Add(); // Grey
         Rhino.DocObjects.Material GreySemiTrans = RhinoDoc.ActiveDoc.Materials[materialGrey];
-        GreySemiTrans.Name = "CRMC_Plugin_TurqoiseSemiTrans";
+        GreySemiTrans.Name = "CRMC_Plugin_GreyOpaque";
         GreySemiTrans.DiffuseColor = ViewManager.Colors.Grey;
         GreySemiTrans.CommitChanges();
         return materialGrey;
