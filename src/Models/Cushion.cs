@@ -107,17 +107,15 @@ public class Cushion
             RhinoApp.WriteLine("CheilionDistance : " + cheilionDistance);
             RhinoApp.WriteLine("nasionPogonionDistance : " + nasionPogonionDistance);
 
-            List<double> INT = new List<double>();
+            List<double> sizeDeviations = new List<double>();
             for (int i = 0; i < RefCurves.RefCurveHeights.Count; i++)
             {
-                INT.Add(
+                sizeDeviations.Add(
                     Math.Abs(cheilionDistance + (2 * Cushion.FaceFlangeWidth) - RefCurves.RefCurveWidths[i])
                     + Math.Abs(nasionPogonionDistance - RefCurves.RefCurveHeights[i]));
             }
 
-            int int2 = INT.IndexOf(INT.Min());
-
-            AdviceSize = int2;
+            AdviceSize = sizeDeviations.IndexOf(sizeDeviations.Min());
             RhinoApp.WriteLine(string.Format("Advice size : {0}", AdviceSize + 1));
 
             List<bool> returnlist = new List<bool>();
@@ -761,11 +759,11 @@ public class Cushion
 
         Curve secondProjectedFaceFlangeCurve = CreateOffsetCurve(FaceFlangeWidthCurve, Plane.WorldZX, FaceFlangeThickness * 1.5, true);
 
-        Curve projecetedSecondProjectedFaceFlange = Curve.ProjectToBrep(secondProjectedFaceFlangeCurve, faceSubD.ToBrep(), new Vector3d(0, 1, 0), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
+        Curve projectedSecondProjectedFaceFlange = Curve.ProjectToBrep(secondProjectedFaceFlangeCurve, faceSubD.ToBrep(), new Vector3d(0, 1, 0), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
 
 
         NurbsCurve extrusionCurveNurbs = projectedExtrudedCurve.ToNurbsCurve().Rebuild(100, 3, true);
-        NurbsCurve faceFlangeWidthCurveNurbs2 = projecetedSecondProjectedFaceFlange.ToNurbsCurve().Rebuild(100, 3, true);
+        NurbsCurve faceFlangeWidthCurveNurbs2 = projectedSecondProjectedFaceFlange.ToNurbsCurve().Rebuild(100, 3, true);
 
 
 
@@ -860,9 +858,9 @@ public class Cushion
         Point3d pt1 = plA.First;
         Point3d pt2 = plAreordered.First;
 
-        Mesh combinedMesh2test = new Mesh();
-        combinedMesh2test.Vertices.AddVertices(plA);
-        combinedMesh2test.Vertices.AddVertices(plAreordered);
+        Mesh combinedMesh = new Mesh();
+        combinedMesh.Vertices.AddVertices(plA);
+        combinedMesh.Vertices.AddVertices(plAreordered);
         List<int> indexA = Enumerable.Range(0, plA.Count).ToList();
         List<int> indexA2 = Enumerable.Range(1, plA.Count).ToList();
         List<int> indexB = Enumerable.Range(plA.Count, plA.Count).ToList();
@@ -875,14 +873,14 @@ public class Cushion
             int idxB1 = indexB[i];
             int idxB2 = indexB2[i];
 
-            combinedMesh2test.Faces.AddFace(idxA1, idxA2, idxB2, idxB1);
+            combinedMesh.Faces.AddFace(idxA1, idxA2, idxB2, idxB1);
         }
 
-        combinedMesh2test.FaceNormals.ComputeFaceNormals();
-        combinedMesh2test.Normals.ComputeNormals();
-        combinedMesh2test.Compact();
+        combinedMesh.FaceNormals.ComputeFaceNormals();
+        combinedMesh.Normals.ComputeNormals();
+        combinedMesh.Compact();
 
-        SubD combinedSubD = SubD.CreateFromMesh(combinedMesh2test);
+        SubD combinedSubD = SubD.CreateFromMesh(combinedMesh);
 
 
         double HalfHolderFlangeWidth = HolderFlangeWidth;

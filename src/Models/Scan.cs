@@ -118,10 +118,10 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 fileNameList.Add(obj.Name);
 
                 List<Mesh> meshObjectList = obj.GetMeshes(MeshType.Render).ToList();
-                Mesh testMesh = new Mesh();
-                testMesh.Append(meshObjectList);
+                Mesh objectMesh = new Mesh();
+                objectMesh.Append(meshObjectList);
 
-                meshList.Add(testMesh);
+                meshList.Add(objectMesh);
                 rObjectList.Add(obj);
             }
 
@@ -180,14 +180,14 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 fileNameList.Add(obj.Name);
 
                 List<Mesh> meshObjectList = obj.GetMeshes(MeshType.Render).ToList();
-                Mesh testMesh = new Mesh();
-                testMesh.Append(meshObjectList);
+                Mesh objectMesh = new Mesh();
+                objectMesh.Append(meshObjectList);
 
-                meshList.Add(testMesh);
+                meshList.Add(objectMesh);
             }
 
             List<double> boxList = new List<double>();
-            SortedList distListRhino = new SortedList();
+            SortedList idsByVolume = new SortedList();
 
             if (meshList.Count > 1)
             {
@@ -195,15 +195,15 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 {                   
                     BoundingBox bb = meshList[i].GetBoundingBox(true);
                     boxList.Add(bb.Volume); 
-                    distListRhino.Add((bb.Volume, i), GUIDlist[i]); //Couple the bbox volume (and index, for equal volumes) with the GUID of the object
+                    idsByVolume.Add((bb.Volume, i), GUIDlist[i]); //Couple the bbox volume (and index, for equal volumes) with the GUID of the object
   
                 }
 
                 //Get the biggest bounding box index, and so GUID, and select that object as the actual scan.
-                SourceScanGUID = (Guid)distListRhino.GetByIndex(distListRhino.Count - 1); //This should be the biggest bounding box
-                distListRhino.RemoveAt(distListRhino.Count - 1);
+                SourceScanGUID = (Guid)idsByVolume.GetByIndex(idsByVolume.Count - 1); //This should be the biggest bounding box
+                idsByVolume.RemoveAt(idsByVolume.Count - 1);
 
-                foreach (var item in distListRhino.GetValueList())
+                foreach (var item in idsByVolume.GetValueList())
                 {
                     RhinoObject scanObject = RhinoDoc.ActiveDoc.Objects.FindId((Guid)item);
                     RhinoDoc.ActiveDoc.Objects.Delete(scanObject);
@@ -211,7 +211,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
 
                 RhinoDoc.ActiveDoc.Views.Redraw();
 
-                RhinoApp.WriteLine(String.Format("Removed {0} small objects.", distListRhino.Count));
+                RhinoApp.WriteLine(String.Format("Removed {0} small objects.", idsByVolume.Count));
             }
         }
 
@@ -236,8 +236,8 @@ namespace Child_Respiratory_Mask_Configurator.Models
                     param.TargetQuadCount = 5000;
                     param.AdaptiveQuadCount = true; //I'm not sure I want this
                     param.AdaptiveSize = 75; //Default val
-                    Mesh orignalMesh = (Mesh)scanObject.Geometry;
-                    Mesh remeshed = orignalMesh.QuadRemesh(param);
+                    Mesh originalMesh = (Mesh)scanObject.Geometry;
+                    Mesh remeshed = originalMesh.QuadRemesh(param);
 
                     ObjectAttributes atts = new ObjectAttributes();
                     atts.Name = Settings.Names.ScanProcessedObjectName;

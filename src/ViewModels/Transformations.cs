@@ -15,7 +15,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
                 // Create vectors based on landmarks
                 Vector3d nasionToOrigin = new Vector3d(Models.Landmarks.Nasion);
                 Vector3d cheilionWidth = new Vector3d((Models.Landmarks.CheilionLeft.X - Models.Landmarks.CheilionRight.X), (Models.Landmarks.CheilionLeft.Y - Models.Landmarks.CheilionRight.Y), (Models.Landmarks.CheilionLeft.Z - Models.Landmarks.CheilionRight.Z));
-                Vector3d nasionPogionHeight = new Vector3d((Models.Landmarks.Glabella.X - Models.Landmarks.Pogonion.X), (Models.Landmarks.Glabella.Y - Models.Landmarks.Pogonion.Y), (Models.Landmarks.Glabella.Z - Models.Landmarks.Pogonion.Z));
+                Vector3d pogonionGlabellaHeight = new Vector3d((Models.Landmarks.Glabella.X - Models.Landmarks.Pogonion.X), (Models.Landmarks.Glabella.Y - Models.Landmarks.Pogonion.Y), (Models.Landmarks.Glabella.Z - Models.Landmarks.Pogonion.Z));
 
                 // Create copies of landmark points for transformation
                 Point3d nasionCopy = Models.Landmarks.Nasion;
@@ -41,7 +41,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
 
                 // Rotate Face model and landmark copys to be straight
                 Transform trans2 = Transform.Rotation(cheilionWidth, new Vector3d(1, 0, 0), new Point3d(0, 0, 0));
-                nasionPogionHeight.Transform(trans2);
+                pogonionGlabellaHeight.Transform(trans2);
                 nasionCopy.Transform(trans2);
                 glabellaCopy.Transform(trans2);
                 cheilionLeftCopy.Transform(trans2);
@@ -52,8 +52,8 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
                 nasalAlaRightCopy.Transform(trans2);
                 RhinoDoc.ActiveDoc.Objects.Transform(Models.Scan.ProcessedScanGUID, trans2, true);
 
-                Transform trans3 = Transform.Rotation(nasionPogionHeight, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
-                nasionPogionHeight.Transform(trans3);
+                Transform trans3 = Transform.Rotation(pogonionGlabellaHeight, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                pogonionGlabellaHeight.Transform(trans3);
                 nasionCopy.Transform(trans3);
                 glabellaCopy.Transform(trans3);
                 cheilionLeftCopy.Transform(trans3);

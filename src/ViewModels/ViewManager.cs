@@ -30,14 +30,14 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
         }
         else
         {
-          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
-          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName;
-          pcLayer.IsVisible = true;
-          pcLayer.IsLocked = false;
-          pcLayer.Color = ViewManager.Colors.Turqoise;
+          Rhino.DocObjects.Layer layer = new Rhino.DocObjects.Layer();
+          layer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName;
+          layer.IsVisible = true;
+          layer.IsLocked = false;
+          layer.Color = ViewManager.Colors.Turqoise;
    
 
-          landmarks = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          landmarks = RhinoDoc.ActiveDoc.Layers.Add(layer);
           if (landmarks < 0)
           {
             return landmarks;
@@ -61,14 +61,14 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
         }
         else
         {
-          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
-          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName;
-          pcLayer.IsVisible = true;
-          pcLayer.IsLocked = false;
-          pcLayer.Color = ViewManager.Colors.Grey;
+          Rhino.DocObjects.Layer layer = new Rhino.DocObjects.Layer();
+          layer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName;
+          layer.IsVisible = true;
+          layer.IsLocked = false;
+          layer.Color = ViewManager.Colors.Grey;
 
 
-          scanObjectsLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          scanObjectsLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
           if (scanObjectsLayer < 0)
           {
             return scanObjectsLayer;
@@ -92,14 +92,14 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
         }
         else
         {
-          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
-          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName;
-          pcLayer.IsVisible = true;
-          pcLayer.IsLocked = false;
-          pcLayer.Color = ViewManager.Colors.OffBlack;
+          Rhino.DocObjects.Layer layer = new Rhino.DocObjects.Layer();
+          layer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName;
+          layer.IsVisible = true;
+          layer.IsLocked = false;
+          layer.Color = ViewManager.Colors.OffBlack;
 
 
-          curvePreview = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          curvePreview = RhinoDoc.ActiveDoc.Layers.Add(layer);
           if (curvePreview < 0)
           {
             return curvePreview;
@@ -123,14 +123,14 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
         }
         else
         {
-          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
-          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName;
-          pcLayer.IsVisible = true;
-          pcLayer.IsLocked = false;
-          pcLayer.Color = System.Drawing.Color.Black;
+          Rhino.DocObjects.Layer layer = new Rhino.DocObjects.Layer();
+          layer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName;
+          layer.IsVisible = true;
+          layer.IsLocked = false;
+          layer.Color = System.Drawing.Color.Black;
 
 
-          cushionLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          cushionLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
           if (cushionLayer < 0)
           {
             return cushionLayer;
@@ -154,14 +154,14 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
         }
         else
         {
-          Rhino.DocObjects.Layer pcLayer = new Rhino.DocObjects.Layer();
-          pcLayer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName;
-          pcLayer.IsVisible = true;
-          pcLayer.IsLocked = false;
-          pcLayer.Color = System.Drawing.Color.Black;
+          Rhino.DocObjects.Layer layer = new Rhino.DocObjects.Layer();
+          layer.Name = Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName;
+          layer.IsVisible = true;
+          layer.IsLocked = false;
+          layer.Color = System.Drawing.Color.Black;
 
 
-          debugLayer = RhinoDoc.ActiveDoc.Layers.Add(pcLayer);
+          debugLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
           if (debugLayer < 0)
           {
             return debugLayer;
@@ -211,10 +211,10 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       public static int GreyOpaque()
       {
         var materialGrey = RhinoDoc.ActiveDoc.Materials.Add(); // Grey
-        Rhino.DocObjects.Material GreySemiTrans = RhinoDoc.ActiveDoc.Materials[materialGrey];
-        GreySemiTrans.Name = "CRMC_Plugin_GreyOpaque";
-        GreySemiTrans.DiffuseColor = ViewManager.Colors.Grey;
-        GreySemiTrans.CommitChanges();
+        Rhino.DocObjects.Material GreyOpaque = RhinoDoc.ActiveDoc.Materials[materialGrey];
+        GreyOpaque.Name = "CRMC_Plugin_GreyOpaque";
+        GreyOpaque.DiffuseColor = ViewManager.Colors.Grey;
+        GreyOpaque.CommitChanges();
         return materialGrey;
       }
 
