@@ -138,7 +138,6 @@ public class Cushion
         ClearCurveLayer();
         ClearCushionLayer();
         ProjectedFaceCurve = ProjectedFaceFlangeWidthCurve = null; // No curves of an earlier run are kept: their previews were just cleared
-        double ModelAbsoluteTolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
         RhinoApp.WriteLine("Searching for GUID : " + Scan.ProcessedScanGUID);
         ProcessedScanMesh = (Mesh)RhinoDoc.ActiveDoc.Objects.FindGeometry(Scan.ProcessedScanGUID);
         if (ProcessedScanMesh == null)
@@ -199,8 +198,6 @@ public class Cushion
     public static Curve GenerateFaceBaseCurve(Curve RefCurve)
     {
 
-        Curve returnCurve = null;
-
         // Create Face Base Curve to offset for Face Flange
 
         if (!Landmarks.LandmarksComplete())
@@ -209,11 +206,9 @@ public class Cushion
             return null;
         }
 
-        Point3d GlabellaZX = new Point3d(Landmarks.Glabella.X, 0, Landmarks.Glabella.Z);
         Point3d NasionZX = new Point3d(Landmarks.Nasion.X, 0, Landmarks.Nasion.Z + 5);
         Point3d NasalAlaLeftZX = new Point3d(Landmarks.NasalAlaLeft.X, 0, Landmarks.NasalAlaLeft.Z);
         Point3d NasalAlaRightZX = new Point3d(Landmarks.NasalAlaRight.X, 0, Landmarks.NasalAlaRight.Z);
-        Point3d PronasaleZX = new Point3d(Landmarks.Pronasale.X, 0, Landmarks.Pronasale.Z);
         Point3d CheilionLeftZX = new Point3d(Landmarks.CheilionLeft.X + Cushion.FaceFlangeWidth + 4, 0, Landmarks.CheilionLeft.Z);
         Point3d CheilionRightZX = new Point3d(Landmarks.CheilionRight.X - Cushion.FaceFlangeWidth - 4, 0, Landmarks.CheilionRight.Z);
         Point3d PogonionZX = new Point3d(Landmarks.Pogonion.X, 0, Landmarks.Pogonion.Z);
@@ -240,25 +235,16 @@ public class Cushion
         }
         else
         {
-            returnCurve = tempCrvs[0];
-            return returnCurve;
+            return tempCrvs[0];
         }
     }
 
     public static Curve GenerateFaceFlangeInsideCurve(Curve FaceBaseCurve)
     {
-        Curve returnCurve = null;
-
-        Point3d GlabellaZX = new Point3d(Landmarks.Glabella.X, 0, Landmarks.Glabella.Z);
-        Point3d NasionZX = new Point3d(Landmarks.Nasion.X, 0, Landmarks.Nasion.Z + 5);
         Point3d NasalAlaLeftZX = new Point3d(Landmarks.NasalAlaLeft.X, 0, Landmarks.NasalAlaLeft.Z);
         Point3d NasalAlaRightZX = new Point3d(Landmarks.NasalAlaRight.X, 0, Landmarks.NasalAlaRight.Z);
-        Point3d PronasaleZX = new Point3d(Landmarks.Pronasale.X, 0, Landmarks.Pronasale.Z);
-        Point3d CheilionLeftZX = new Point3d(Landmarks.CheilionLeft.X + Cushion.FaceFlangeWidth + 4, 0, Landmarks.CheilionLeft.Z);
-        Point3d CheilionRightZX = new Point3d(Landmarks.CheilionRight.X - Cushion.FaceFlangeWidth - 4, 0, Landmarks.CheilionRight.Z);
-        Point3d PogonionZX = new Point3d(Landmarks.Pogonion.X, 0, Landmarks.Pogonion.Z);
 
-        returnCurve = CreateOffsetCurve(FaceCurve, Plane.WorldZX, FaceFlangeWidth, false);
+        Curve returnCurve = CreateOffsetCurve(FaceCurve, Plane.WorldZX, FaceFlangeWidth, false);
 
         if (returnCurve == null)
         {
@@ -296,8 +282,6 @@ public class Cushion
     public static Brep GenerateFaceFlangeBrep(Curve FaceCurve, Curve FaceFlangeWidthCurve)
     {
 
-        Brep FaceFlange = null;
-
         ProjectedFaceCurveRebuilt = ProjectedFaceCurve.Rebuild(100, 3, true);
         ProjectedFaceFlangeWidthCurveRebuilt = ProjectedFaceFlangeWidthCurve.Rebuild(100, 3, true);
 
@@ -306,18 +290,16 @@ public class Cushion
 
         FaceFlangeCrossSections = CreateAngledCrossSectionsOnYZ(ProjectedFaceCurveRebuilt, ProjectedFaceFlangeWidthCurveRebuilt, FaceFlangeAngle);
 
-        FaceFlange = Brep.CreateFromSweep(ProjectedFaceCurveRebuilt, ProjectedFaceFlangeWidthCurveRebuilt, FaceFlangeCrossSections, true, 0.1)[0];
+        Brep FaceFlange = Brep.CreateFromSweep(ProjectedFaceCurveRebuilt, ProjectedFaceFlangeWidthCurveRebuilt, FaceFlangeCrossSections, true, 0.1)[0];
 
         SortedList sortedList = new SortedList();
 
         // Face Preview rolled (quite skewed) on top of Face Model (mesh) caused one Curve to be non-horizontal
         if (FaceFlange.Edges.Count > 0)
         {
-            int n = 0;
             foreach (var edge in FaceFlange.Edges)
             {
                 sortedList.Add(edge.GetLength(), edge);
-                n++;
             }
 
             FaceSrfInsideCrv = (Curve)sortedList.GetByIndex(1);
@@ -340,8 +322,6 @@ public class Cushion
 
     public static Brep GenerateFaceFlangeStraightWallBrep()
     {
-
-        Brep returnBrep = null;
 
         // move inside Arc down
         Curve DuplicateInsideArc = FaceSrfInsideCrv.DuplicateCurve();
@@ -367,11 +347,9 @@ public class Cushion
 
         if (SweepinsideFaceFlangeArc.Edges.Count > 0)
         {
-            int n = 0;
             foreach (var edge in SweepinsideFaceFlangeArc.Edges)
             {
                 sortedList.Add(edge.GetBoundingBox(false).Center.Y, edge);
-                n++;
             }
 
             HalfOffsetInsideCrv = (Curve)sortedList.GetByIndex(1);
@@ -387,17 +365,13 @@ public class Cushion
             RhinoDoc.ActiveDoc.Views.Redraw();
         }
 
-        returnBrep = SweepinsideFaceFlangeArc;
-
-        return returnBrep;
+        return SweepinsideFaceFlangeArc;
 
     }
 
     public static Brep GenerateFaceFlangeOffsetSurface(Brep FaceFlange)
     {
-        Brep OffsetSrf = null;
-
-        OffsetSrf = Brep.CreateFromOffsetFace(FaceFlange.Faces[0], -FaceFlangeThickness, 0.1, false, false);
+        Brep OffsetSrf = Brep.CreateFromOffsetFace(FaceFlange.Faces[0], -FaceFlangeThickness, 0.1, false, false);
 
         Curve CopyOfFaceFlangeWidthCurve = CreateOffsetCurve(FaceFlangeWidthCurve, Plane.WorldZX, FaceFlangeThickness * 1.5, true);
 
@@ -423,11 +397,9 @@ public class Cushion
         Curve[] CrvTest = Curve.JoinCurves(OffsetSrfSplitted.Edges, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
         if (CrvTest.Length > 0)
         {
-            int n = 0;
             foreach (var crv in CrvTest)
             {
                 sortedList.Add(crv.GetLength(), crv);
-                n++;
             }
 
             OffsetInsideCrv = (Curve)sortedList.GetByIndex(1);
@@ -509,8 +481,7 @@ public class Cushion
 
         Brep FaceFlangeChamferBrep = GenerateFaceFlangeChamferBrep();
 
-        double HalfHolderFlangeWidth = HolderFlangeWidth;
-        Curve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HalfHolderFlangeWidth, true);
+        Curve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HolderFlangeWidth, true);
         HolderFlangeOutsideCurve = HolderFlangeOutsideCurve.Rebuild(100, 3, false);
         HolderFlangeOutsideCurve = MatchDirectionAndStartPoint(HolderFlangeOutsideCurve);
 
@@ -682,7 +653,7 @@ public class Cushion
             string message = "Fillet failed, model is added without fillets (Error code 301)";
             string title = "Warning!";
 
-            DialogResult result = MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
             CushionGUID = RhinoDoc.ActiveDoc.Objects.Add(cushionBlob, JoinedCushionAtt);
         }
@@ -691,7 +662,7 @@ public class Cushion
             string message = "Fillet failed, model is added without inner fillets (Error code 302)";
             string title = "Warning!";
 
-            DialogResult result = MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
             CushionGUID = RhinoDoc.ActiveDoc.Objects.Add(filletcushion2[0], JoinedCushionAtt);
         }
@@ -711,7 +682,7 @@ public class Cushion
             string message = "Fillet failed, model is added without fillets (Error code 303)";
             string title = "Warning!";
 
-            DialogResult result = MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(message, title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             CushionGUID = RhinoDoc.ActiveDoc.Objects.Add(cushionBlob, JoinedCushionAtt);
         }
 
@@ -793,10 +764,10 @@ public class Cushion
 
         // Create Holder Flange
 
-        NurbsCurve outerHolderFlangeCurve = ((Curve)edgeArrayJoin[1].ToNurbsCurve()).Rebuild(100, 3, true);
+        NurbsCurve outerHolderFlangeCurve = edgeArrayJoin[1].ToNurbsCurve().Rebuild(100, 3, true);
 
         // Move down (on Y axis) by the inside wall height
-        NurbsCurve outerOuterHolderFlangeCurve = ((Curve)outerHolderFlangeCurve.DuplicateCurve().ToNurbsCurve()).Rebuild(100, 3, true);
+        NurbsCurve outerOuterHolderFlangeCurve = outerHolderFlangeCurve.DuplicateCurve().ToNurbsCurve().Rebuild(100, 3, true);
         outerOuterHolderFlangeCurve.Translate(new Vector3d(0, -FaceFlangeInsideWallHeight, 0));
 
 
@@ -855,9 +826,6 @@ public class Cushion
         }
 
 
-        Point3d pt1 = plA.First;
-        Point3d pt2 = plAreordered.First;
-
         Mesh combinedMesh = new Mesh();
         combinedMesh.Vertices.AddVertices(plA);
         combinedMesh.Vertices.AddVertices(plAreordered);
@@ -883,8 +851,7 @@ public class Cushion
         SubD combinedSubD = SubD.CreateFromMesh(combinedMesh);
 
 
-        double HalfHolderFlangeWidth = HolderFlangeWidth;
-        NurbsCurve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HalfHolderFlangeWidth, true).ToNurbsCurve().Rebuild(100, 3, false);
+        NurbsCurve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HolderFlangeWidth, true).ToNurbsCurve().Rebuild(100, 3, false);
 
         NurbsCurve ExtrusionWidthCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, ExtrusionThickness, false).ToNurbsCurve().Rebuild(100, 3, false);
 
@@ -901,14 +868,14 @@ public class Cushion
         SubD HolderOutsideSubD = SubD.CreateFromLoft(edgeCurvesHolder, false, false, false, 2);
 
 
-        NurbsCurve DuplicateExtrusionWidthCurve = ((Curve)HolderFlangeOutsideCurve.DuplicateCurve().ToNurbsCurve()).Rebuild(100, 3, false);
+        NurbsCurve DuplicateExtrusionWidthCurve = HolderFlangeOutsideCurve.DuplicateCurve().ToNurbsCurve().Rebuild(100, 3, false);
         DuplicateExtrusionWidthCurve.Translate(new Vector3d(0, HolderFlangeThickness, 0));
 
         List<NurbsCurve> edgeCurvesHolderTop = new List<NurbsCurve> { HolderFlangeOutsideCurve, DuplicateExtrusionWidthCurve };
         SubD HolderOutsideSubD2 = SubD.CreateFromLoft(edgeCurvesHolderTop, false, false, false, 1);
 
 
-        NurbsCurve DuplicateBaseCurve = ((Curve)BaseCurve.DuplicateCurve().ToNurbsCurve()).Rebuild(100, 3, false);
+        NurbsCurve DuplicateBaseCurve = BaseCurve.DuplicateCurve().ToNurbsCurve().Rebuild(100, 3, false);
         DuplicateBaseCurve.Translate(new Vector3d(0, HolderFlangeThickness, 0));
 
         if (!Curve.DoDirectionsMatch(DuplicateBaseCurve, DuplicateExtrusionWidthCurve))
@@ -923,7 +890,7 @@ public class Cushion
 
 
 
-        NurbsCurve DuplicateBaseCurve2 = ((Curve)ExtrusionWidthCurve.DuplicateCurve().ToNurbsCurve()).Rebuild(100, 3, false);
+        NurbsCurve DuplicateBaseCurve2 = ExtrusionWidthCurve.DuplicateCurve().ToNurbsCurve().Rebuild(100, 3, false);
         DuplicateBaseCurve2.Translate(new Vector3d(0, HolderFlangeThickness, 0));
 
         if (!Curve.DoDirectionsMatch(DuplicateBaseCurve2, ExtrusionWidthCurve))
@@ -974,7 +941,7 @@ public class Cushion
             nurbsHolderFlangeTopHolder.Add(NurbsCurve.CreateSubDFriendly(c));
             if (DebugMode)
             {
-                RhinoDoc.ActiveDoc.Objects.AddCurve((Curve)c.ToNurbsCurve());
+                RhinoDoc.ActiveDoc.Objects.AddCurve(c.ToNurbsCurve());
             }
         }
 
@@ -986,10 +953,7 @@ public class Cushion
 
 
         // Create Extrusion Outside
-        NurbsCurve nurbs1 = NurbsCurve.CreateSubDFriendly(DuplicateBaseCurve2);
-        NurbsCurve nurbs2 = NurbsCurve.CreateSubDFriendly(faceFlangeHoleCurve);
-
-        SubD holderExtrusionOutsideStartPiece = SubD.CreateFromLoft(new List<NurbsCurve>{DuplicateBaseCurve2, ((Curve)faceFlangeHoleCurve.ToNurbsCurve()).Rebuild(100,1,false)}, false, false, false, 3);
+        SubD holderExtrusionOutsideStartPiece = SubD.CreateFromLoft(new List<NurbsCurve>{DuplicateBaseCurve2, faceFlangeHoleCurve.ToNurbsCurve().Rebuild(100,1,false)}, false, false, false, 3);
         if (holderExtrusionOutsideStartPiece == null)
         {
             RhinoApp.WriteLine("ExtrusionInsideSurface is null");
@@ -1146,17 +1110,16 @@ public class Cushion
         SubD SubDFaceFlangeFullInside = SubD.CreateFromMesh(FFFSortedMeshInside);
 
         // Holder flange
-        // Offset base curve by HalfHolder width outside and extrude upwards with thickness holder, then create surface on both ends to make a full body
+        // Offset base curve by the holder flange width outside and extrude upwards with thickness holder, then create surface on both ends to make a full body
 
-        double HalfHolderFlangeWidth = HolderFlangeWidth;
-        Curve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HalfHolderFlangeWidth, true);
+        Curve HolderFlangeOutsideCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, HolderFlangeWidth, true);
         Curve ExtrusionWidthCurve = CreateOffsetCurve(BaseCurve, Plane.WorldZX, ExtrusionThickness, false);
 
         Mesh HolderFlangeMesh = CreateMeshFromCurves(HolderFlangeOutsideCurve, ExtrusionWidthCurve, false);
         SubD SubDHolderFlange = SubD.CreateFromMesh(HolderFlangeMesh);
 
 
-        Curve secondHolderCurve = ((Curve)HolderFlangeOutsideCurve.DuplicateCurve());
+        Curve secondHolderCurve = HolderFlangeOutsideCurve.DuplicateCurve();
         secondHolderCurve.Translate(new Vector3d(0, HolderFlangeThickness, 0));
         Mesh HolderFlangeMesh2 = CreateMeshFromCurves(HolderFlangeOutsideCurve, secondHolderCurve, false);
         SubD SubDHolderFlange2 = SubD.CreateFromMesh(HolderFlangeMesh2);
@@ -1166,7 +1129,7 @@ public class Cushion
         Mesh HolderFlangeMesh3 = CreateMeshFromCurves(DuplicateBaseCurve, secondHolderCurve, false);
         SubD SubDHolderFlange3 = SubD.CreateFromMesh(HolderFlangeMesh3);
 
-        Curve DuplicateBaseCurve2 = ((Curve)ExtrusionWidthCurve.DuplicateCurve());
+        Curve DuplicateBaseCurve2 = ExtrusionWidthCurve.DuplicateCurve();
         DuplicateBaseCurve2.Translate(new Vector3d(0, HolderFlangeThickness, 0));
         Mesh HolderFlangeMesh4 = CreateMeshFromCurves(ExtrusionWidthCurve, DuplicateBaseCurve2, false);
         SubD SubDHolderFlange4 = SubD.CreateFromMesh(HolderFlangeMesh4);
@@ -1195,9 +1158,6 @@ public class Cushion
         {
             SortedHolderMiddleRing.Reverse();
         }
-        Mesh Bridging = MeshFromTwoPolylines(plA, SortedHolderBottomRing);
-        Mesh Bridging2 = MeshFromTwoPolylines(FFFSortedPLOutside, SortedHolderMiddleRing);
-
         SubD FaceExtrusionBulge = CreateBulgedSubDFromPolylines(plA, SortedHolderBottomRing, 1);
         SubD HolderExtrusionBulge = CreateBulgedSubDFromPolylines(FFFSortedPLOutside, SortedHolderMiddleRing, 0.8);
 
@@ -1342,8 +1302,8 @@ public class Cushion
             LineCrvs.Reverse();
         }
 
-        LineCrvs[0].Rotate(InputAngle * Math.PI / 180, new Vector3d(1, 0, 0), new Point3d(LineCrvs[0].PointAtStart));
-        LineCrvs[1].Rotate(InputAngle * Math.PI / 180, new Vector3d(-1, 0, 0), new Point3d(LineCrvs[1].PointAtStart));
+        LineCrvs[0].Rotate(InputAngle * Math.PI / 180, new Vector3d(1, 0, 0), LineCrvs[0].PointAtStart);
+        LineCrvs[1].Rotate(InputAngle * Math.PI / 180, new Vector3d(-1, 0, 0), LineCrvs[1].PointAtStart);
 
         returnCrvs.Add(LineCrvs[0]);
         returnCrvs.Add(LineCrvs[1]);
@@ -1484,14 +1444,12 @@ public class Cushion
 
         if (ProjCurveList.Count > 1)
         {
-            int n = 0;
             foreach (var item in ProjCurveList)
             {
                 if (item.GetLength() > FaceCurve.GetLength() * 0.8)
                 {
-                    ProjCurveSortedList.Add(item.GetBoundingBox(false).Center.Y, ProjCurveList[n]);
+                    ProjCurveSortedList.Add(item.GetBoundingBox(false).Center.Y, item);
                 }
-                n++;
             }
 
             returnCurve = ProjCurveSortedList.Count > 0 ? (Curve)ProjCurveSortedList.GetByIndex(0) : null;
@@ -1513,7 +1471,6 @@ public class Cushion
     public static Curve SeamOnYZ(Curve InputCurve)
     {
         Curve returnCurve = InputCurve;
-        Plane YZ = new Plane(Plane.WorldYZ);
         CurveIntersections cisTop = Intersection.CurvePlane(InputCurve, Plane.WorldYZ, 0.1);
         if (cisTop != null && cisTop.Count > 0)
         {
@@ -1608,15 +1565,11 @@ public class Cushion
         Polyline PlA = new Polyline(divPointsA2);
         Polyline PlB = new Polyline(divPointsB2);
 
-        Mesh returnMesh = MeshFromTwoPolylines(PlA, PlB);
-
-        return returnMesh;
+        return MeshFromTwoPolylines(PlA, PlB);
     }
 
     public static SubD CreateBulgedSubDFromPolylines(Polyline PlA, Polyline PlB, double Bulge)
     {
-        SubD returnSubD = new SubD();
-
         Mesh originalMesh = MeshFromTwoPolylines(PlA, PlB);
         SubD originalSubD = SubD.CreateFromMesh(originalMesh);
         Brep originalBrep = originalSubD.ToBrep();
@@ -1640,7 +1593,7 @@ public class Cushion
             double s, t;
             Vector3d normal;
 
-            bool success = originalBrep.ClosestPoint(midPoint, out mp, out ci, out s, out t, 0.5, out normal);
+            originalBrep.ClosestPoint(midPoint, out mp, out ci, out s, out t, 0.5, out normal);
             SurfaceNormals.Add(normal);
             
             MovedMidPoints.Add(midPoint + (normal * Bulge));
@@ -1654,12 +1607,9 @@ public class Cushion
         // Generate Meshes
         Mesh mA = MeshFromTwoPolylines(PlA, PlC);
         Mesh mB = MeshFromTwoPolylines(PlC, PlB);
-        Mesh mC = mA;
-        mC.Append(mB);
+        mA.Append(mB);
 
-        SubD returnSubD2 = SubD.CreateFromMesh(mC);
-
-        return returnSubD2;
+        return SubD.CreateFromMesh(mA);
     }
 
     public static void ExportCushion()

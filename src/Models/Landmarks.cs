@@ -130,7 +130,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 Rhino.Input.Custom.GetPoint gp = new Rhino.Input.Custom.GetPoint();
 
                 gp.Constrain(processedScanGeometry, false);
-                Rhino.Input.GetResult result = gp.Get();
+                gp.Get();
 
                 if (gp.Point().IsValid)
                 {
@@ -233,8 +233,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
             else if (LandmarkName == "CheilionRight") { attr.Name = Settings.Names.LandmarkObjectsCheilionRight; pt = CheilionRight; }
             else if (LandmarkName == "Pogonion") { attr.Name = Settings.Names.LandmarkObjectsPogonion; pt = Pogonion; }
 
-            Mesh mesh = new Mesh();
-            mesh = Mesh.CreateFromSphere(new Sphere(pt, 2), 25, 25);
+            Mesh mesh = Mesh.CreateFromSphere(new Sphere(pt, 2), 25, 25);
 
             // Look for existing object in the document with the same name and replace it if found.
             ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
@@ -332,9 +331,7 @@ namespace Child_Respiratory_Mask_Configurator.Models
         /// </summary>
         public static void HideLandmarkPoints()
         {
-            Layer layer = new Layer();
-
-            layer = RhinoDoc.ActiveDoc.Layers.FindName(Settings.Names.LandmarksObjectsLayerName, 0);
+            Layer layer = RhinoDoc.ActiveDoc.Layers.FindName(Settings.Names.LandmarksObjectsLayerName, 0);
             if (layer != null)
             {
                 layer.IsVisible = false;

@@ -119,56 +119,56 @@ namespace Child_Respiratory_Mask_Configurator.Models
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize1 = f.Geometry as Curve;
+                            RefCurveSize1 = curve;
                         }
                         else if (f.Name == "RefCurveSize2")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize2 = f.Geometry as Curve;
+                            RefCurveSize2 = curve;
                         }
                         else if (f.Name == "RefCurveSize3")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize3 = f.Geometry as Curve;
+                            RefCurveSize3 = curve;
                         }
                         else if (f.Name == "RefCurveSize4")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize4 = f.Geometry as Curve;
+                            RefCurveSize4 = curve;
                         }
                         else if (f.Name == "RefCurveSize5")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize5 = f.Geometry as Curve;
+                            RefCurveSize5 = curve;
                         }
                         else if (f.Name == "RefCurveSize6")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize6 = f.Geometry as Curve;
+                            RefCurveSize6 = curve;
                         }
                         else if (f.Name == "RefCurveSize7")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize7 = f.Geometry as Curve;
+                            RefCurveSize7 = curve;
                         }
                         else if (f.Name == "RefCurveSize8")
                         {
                             Curve curve = (Curve)f.Geometry;
                             curve.Translate(new Vector3d(0, 0, Cushion.ExtrusionThickness));
 
-                            RefCurveSize8 = f.Geometry as Curve;
+                            RefCurveSize8 = curve;
                         }
                     }
                     PopulateCurveDimensions();

@@ -46,8 +46,6 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 enSettings.ObjectTypeFilter = ObjectType.Mesh; //Let's only filter meshes
                 enSettings.NameFilter = Settings.Names.ScanSourceObjectName; //Limit to the name specified in the settings controller
                 List<Guid> SourceScanIDList = new List<Guid>();
-                List<RhinoObject> rObjectList = new List<RhinoObject>();
-                List<string> fileNameList = new List<string>();
                 SourceScanGUID = ProcessedScanGUID = Guid.Empty; //Ids of an earlier document don't hold in this one
 
                 foreach (RhinoObject obj in RhinoDoc.ActiveDoc.Objects.GetObjectList(enSettings))
@@ -125,21 +123,18 @@ namespace Child_Respiratory_Mask_Configurator.Models
                 rObjectList.Add(obj);
             }
 
-            List<double> boxList = new List<double>();
-            SortedList distListRhino = new SortedList();
-
            
             if (rObjectList.Count == 0)
             {
                 string message = "Couldn't find a scan.";
                 string caption = "Warning!";
-                DialogResult result = MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             else if ((fileNameList.Contains(Settings.Names.ScanProcessedObjectName)) || (fileNameList.Contains(Settings.Names.ScanSourceObjectName)))
             {
                 string message = "This file is already processed, no need to cleanup.";
                 string caption = "Warning!";
-                DialogResult result = MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             else if (meshList.Count > 1)
             {
@@ -171,7 +166,6 @@ namespace Child_Respiratory_Mask_Configurator.Models
 
             List<Guid> GUIDlist = new List<Guid>();
             List<Mesh> meshList = new List<Mesh>();
-            List<RhinoObject> rObjectList = new List<RhinoObject>();
             List<string> fileNameList = new List<string>();
 
             foreach (RhinoObject obj in RhinoDoc.ActiveDoc.Objects.GetObjectList(enSettings))

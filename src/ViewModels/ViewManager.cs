@@ -23,7 +23,6 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       /// </summary>
       public static int LandmarkObjectsLayer()
       {
-        var landmarks = -1;
         if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName, 0) != null)
         {
           return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.LandmarksObjectsLayerName, 0).Index;
@@ -37,15 +36,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
           layer.Color = ViewManager.Colors.Turqoise;
    
 
-          landmarks = RhinoDoc.ActiveDoc.Layers.Add(layer);
-          if (landmarks < 0)
-          {
-            return landmarks;
-          }
-          else
-          {
-            return landmarks;
-          }
+          return RhinoDoc.ActiveDoc.Layers.Add(layer);
         }
       }
 
@@ -54,7 +45,6 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       /// </summary>
       public static int ScanObjectsLayer()
       {
-        var scanObjectsLayer = -1;
         if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName, 0) != null)
         {
           return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.ScanObjectsLayerName, 0).Index;
@@ -68,15 +58,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
           layer.Color = ViewManager.Colors.Grey;
 
 
-          scanObjectsLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
-          if (scanObjectsLayer < 0)
-          {
-            return scanObjectsLayer;
-          }
-          else
-          {
-            return scanObjectsLayer;
-          }
+          return RhinoDoc.ActiveDoc.Layers.Add(layer);
         }
       }
 
@@ -85,7 +67,6 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       /// </summary>
       public static int CurvePreviewLayer()
       {
-        var curvePreview = -1;
         if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName, 0) != null)
         {
           return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CurvePreviewLayerName, 0).Index;
@@ -99,15 +80,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
           layer.Color = ViewManager.Colors.OffBlack;
 
 
-          curvePreview = RhinoDoc.ActiveDoc.Layers.Add(layer);
-          if (curvePreview < 0)
-          {
-            return curvePreview;
-          }
-          else
-          {
-            return curvePreview;
-          }
+          return RhinoDoc.ActiveDoc.Layers.Add(layer);
         }
       }
 
@@ -116,7 +89,6 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       /// </summary>
       public static int CushionLayer()
       {
-        var cushionLayer = -1;
         if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName, 0) != null)
         {
           return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.CushionLayerName, 0).Index;
@@ -130,15 +102,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
           layer.Color = System.Drawing.Color.Black;
 
 
-          cushionLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
-          if (cushionLayer < 0)
-          {
-            return cushionLayer;
-          }
-          else
-          {
-            return cushionLayer;
-          }
+          return RhinoDoc.ActiveDoc.Layers.Add(layer);
         }
       }
 
@@ -147,7 +111,6 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
       /// </summary>
       public static int DebugLayer()
       {
-        var debugLayer = -1;
         if (RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName, 0) != null)
         {
           return RhinoDoc.ActiveDoc.Layers.FindName(Child_Respiratory_Mask_Configurator.ViewModels.Settings.Names.DebugLayerName, 0).Index;
@@ -161,15 +124,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
           layer.Color = System.Drawing.Color.Black;
 
 
-          debugLayer = RhinoDoc.ActiveDoc.Layers.Add(layer);
-          if (debugLayer < 0)
-          {
-            return debugLayer;
-          }
-          else
-          {
-            return debugLayer;
-          }
+          return RhinoDoc.ActiveDoc.Layers.Add(layer);
         }
       }
       #endregion Create Layers - End

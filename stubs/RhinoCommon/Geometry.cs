@@ -107,7 +107,6 @@ namespace Rhino.Geometry
 
     public struct Plane
     {
-        public Plane(Plane other) { this = other; }
         Plane(Vector3d xAxis, Vector3d yAxis) { Origin = Point3d.Origin; XAxis = xAxis; YAxis = yAxis; }
         public Point3d Origin { get; }
         public Vector3d XAxis { get; }
