@@ -72,8 +72,8 @@ namespace Child_Respiratory_Mask_Configurator.Tests
         public static Point3d At(double u, double w, double inFront = 0)
         {
             var p = new Point3d(u, Depth(u, w) - inFront, w);
-            p.Transform(Transform.Rotation(0.2, new Vector3d(0, 0, 1), Point3d.Origin));
-            p.Transform(Transform.Rotation(0.25, new Vector3d(1, 0, 0), Point3d.Origin));
+            p.Transform(Transform.Rotation(0.2, Vector3d.ZAxis, Point3d.Origin));
+            p.Transform(Transform.Rotation(0.25, Vector3d.XAxis, Point3d.Origin));
             p.Transform(Transform.Translation(30, 40, -20));
             return p;
         }

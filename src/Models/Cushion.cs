@@ -164,7 +164,7 @@ public class Cushion
             FaceFlangeWidthCurve = GenerateFaceFlangeInsideCurve(FaceCurve);
             // Project Face Curve
 
-            ProjectedFaceCurve = ProjectCurve(FaceCurve, ProcessedScanMesh, new Vector3d(0, 1, 0));
+            ProjectedFaceCurve = ProjectCurve(FaceCurve, ProcessedScanMesh, Vector3d.YAxis);
             if (ProjectedFaceCurve == null)
             {
                 RhinoApp.WriteLine("ProjectedFaceCurve is null");
@@ -177,7 +177,7 @@ public class Cushion
 
             // Project Face Flange Width Curve
 
-            ProjectedFaceFlangeWidthCurve = ProjectCurve(FaceFlangeWidthCurve, ProcessedScanMesh, new Vector3d(0, 1, 0));
+            ProjectedFaceFlangeWidthCurve = ProjectCurve(FaceFlangeWidthCurve, ProcessedScanMesh, Vector3d.YAxis);
             if (ProjectedFaceFlangeWidthCurve == null)
             {
                 RhinoApp.WriteLine("Projected Face Flange Width Curve is null");
@@ -384,7 +384,7 @@ public class Cushion
         CopyOfFaceFlangeWidthCurve = MatchDirectionAndStartPoint(CopyOfFaceFlangeWidthCurve);
         CopyOfBaseCurve = MatchDirectionAndStartPoint(CopyOfBaseCurve);
 
-        Brep[] pieces = OffsetSrf.Split(new List<GeometryBase> { CopyOfFaceFlangeWidthCurve, CopyOfBaseCurve }, new Vector3d(0, 1, 0), true, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+        Brep[] pieces = OffsetSrf.Split(new List<GeometryBase> { CopyOfFaceFlangeWidthCurve, CopyOfBaseCurve }, Vector3d.YAxis, true, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
         Brep OffsetSrfSplitted = pieces != null && pieces.Length > 1 ? pieces[1] : null;
         if (OffsetSrfSplitted == null)
         {
@@ -726,11 +726,11 @@ public class Cushion
         SubD faceSubD = SubD.CreateFromLoft(edgeCurvesFace, false, false, false, 4);
         Curve extrudeCurve = CreateOffsetCurve(FaceCurve, Plane.WorldZX, ExtrusionThickness, false);
 
-        Curve projectedExtrudedCurve = Curve.ProjectToBrep(extrudeCurve, faceSubD.ToBrep(), new Vector3d(0, 1, 0), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
+        Curve projectedExtrudedCurve = Curve.ProjectToBrep(extrudeCurve, faceSubD.ToBrep(), Vector3d.YAxis, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
 
         Curve secondProjectedFaceFlangeCurve = CreateOffsetCurve(FaceFlangeWidthCurve, Plane.WorldZX, FaceFlangeThickness * 1.5, true);
 
-        Curve projectedSecondProjectedFaceFlange = Curve.ProjectToBrep(secondProjectedFaceFlangeCurve, faceSubD.ToBrep(), new Vector3d(0, 1, 0), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
+        Curve projectedSecondProjectedFaceFlange = Curve.ProjectToBrep(secondProjectedFaceFlangeCurve, faceSubD.ToBrep(), Vector3d.YAxis, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)[0];
 
 
         NurbsCurve extrusionCurveNurbs = projectedExtrudedCurve.ToNurbsCurve().Rebuild(100, 3, true);
@@ -1036,8 +1036,8 @@ public class Cushion
         Curve OffsetFlangeWidthCurve = CreateOffsetCurve(FaceFlangeWidthCurve, Plane.WorldZX, FaceFlangeThickness, true);
         Curve OffsetExtrusionWidthCurve = CreateOffsetCurve(FaceCurve, Plane.WorldZX, ExtrusionThickness, false);
 
-        Curve ProjOffsetInsideCrv = Curve.ProjectToBrep(OffsetFlangeWidthCurve, FaceBrep, new Vector3d(0, 1, 0), 0.1)[0];
-        Curve ProjOffsetOutsideCrv = Curve.ProjectToBrep(OffsetExtrusionWidthCurve, FaceBrep, new Vector3d(0, 1, 0), 0.1)[0];
+        Curve ProjOffsetInsideCrv = Curve.ProjectToBrep(OffsetFlangeWidthCurve, FaceBrep, Vector3d.YAxis, 0.1)[0];
+        Curve ProjOffsetOutsideCrv = Curve.ProjectToBrep(OffsetExtrusionWidthCurve, FaceBrep, Vector3d.YAxis, 0.1)[0];
 
         if (ProjOffsetInsideCrv == null)
         {
@@ -1076,7 +1076,7 @@ public class Cushion
             RhinoApp.WriteLine("OffsetFlange failed");
             return;
         }
-        Mesh FullFaceFlangeOffset = FaceFlangeOffset.Offset(FaceFlangeThickness, false, new Vector3d(0, -1, 0));
+        Mesh FullFaceFlangeOffset = FaceFlangeOffset.Offset(FaceFlangeThickness, false, -Vector3d.YAxis);
         Polyline[] FullFaceFlangeEdges = FullFaceFlangeOffset.GetNakedEdges();
         var FFFSortedList = new SortedList();
         foreach (Polyline pl in FullFaceFlangeEdges)
@@ -1302,8 +1302,8 @@ public class Cushion
             LineCrvs.Reverse();
         }
 
-        LineCrvs[0].Rotate(InputAngle * Math.PI / 180, new Vector3d(1, 0, 0), LineCrvs[0].PointAtStart);
-        LineCrvs[1].Rotate(InputAngle * Math.PI / 180, new Vector3d(-1, 0, 0), LineCrvs[1].PointAtStart);
+        LineCrvs[0].Rotate(InputAngle * Math.PI / 180, Vector3d.XAxis, LineCrvs[0].PointAtStart);
+        LineCrvs[1].Rotate(InputAngle * Math.PI / 180, -Vector3d.XAxis, LineCrvs[1].PointAtStart);
 
         returnCrvs.Add(LineCrvs[0]);
         returnCrvs.Add(LineCrvs[1]);

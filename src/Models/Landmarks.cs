@@ -267,14 +267,14 @@ namespace Child_Respiratory_Mask_Configurator.Models
         {
             bool complete = false;
 
-            if (Glabella.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                Nasion.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                NasalAlaRight.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                NasalAlaLeft.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                Pronasale.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                CheilionLeft.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                CheilionRight.CompareTo(new Point3d(0, 0, 0)) != 0 &&
-                Pogonion.CompareTo(new Point3d(0, 0, 0)) != 0)
+            if (Glabella.CompareTo(Point3d.Origin) != 0 &&
+                Nasion.CompareTo(Point3d.Origin) != 0 &&
+                NasalAlaRight.CompareTo(Point3d.Origin) != 0 &&
+                NasalAlaLeft.CompareTo(Point3d.Origin) != 0 &&
+                Pronasale.CompareTo(Point3d.Origin) != 0 &&
+                CheilionLeft.CompareTo(Point3d.Origin) != 0 &&
+                CheilionRight.CompareTo(Point3d.Origin) != 0 &&
+                Pogonion.CompareTo(Point3d.Origin) != 0)
             {
                 complete = true;
             }

@@ -40,7 +40,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
                 RhinoDoc.ActiveDoc.Objects.Transform(Models.Scan.ProcessedScanGUID, trans1, true);
 
                 // Rotate Face model and landmark copys to be straight
-                Transform trans2 = Transform.Rotation(cheilionWidth, new Vector3d(1, 0, 0), new Point3d(0, 0, 0));
+                Transform trans2 = Transform.Rotation(cheilionWidth, Vector3d.XAxis, Point3d.Origin);
                 pogonionGlabellaHeight.Transform(trans2);
                 nasionCopy.Transform(trans2);
                 glabellaCopy.Transform(trans2);
@@ -52,7 +52,7 @@ namespace Child_Respiratory_Mask_Configurator.ViewModels
                 nasalAlaRightCopy.Transform(trans2);
                 RhinoDoc.ActiveDoc.Objects.Transform(Models.Scan.ProcessedScanGUID, trans2, true);
 
-                Transform trans3 = Transform.Rotation(pogonionGlabellaHeight, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                Transform trans3 = Transform.Rotation(pogonionGlabellaHeight, Vector3d.ZAxis, Point3d.Origin);
                 pogonionGlabellaHeight.Transform(trans3);
                 nasionCopy.Transform(trans3);
                 glabellaCopy.Transform(trans3);

@@ -46,6 +46,9 @@ namespace Rhino.Geometry
         public double Y { get; set; }
         public double Z { get; set; }
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+        public static Vector3d XAxis => new Vector3d(1, 0, 0);
+        public static Vector3d YAxis => new Vector3d(0, 1, 0);
+        public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d operator *(Vector3d vector, double t) => new Vector3d(vector.X * t, vector.Y * t, vector.Z * t);
         public static Vector3d operator -(Vector3d vector) => vector * -1;
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
@@ -99,7 +102,7 @@ namespace Rhino.Geometry
             double angle = Math.Atan2(axis.Length, startDirection * endDirection);
             if (axis.Length < 1e-12)
             {
-                axis = Vector3d.CrossProduct(startDirection, Math.Abs(startDirection.X) < 0.9 ? new Vector3d(1, 0, 0) : new Vector3d(0, 1, 0));
+                axis = Vector3d.CrossProduct(startDirection, Math.Abs(startDirection.X) < 0.9 ? Vector3d.XAxis : Vector3d.YAxis);
             }
             return Rotation(angle, axis, rotationCenter);
         }
@@ -112,9 +115,9 @@ namespace Rhino.Geometry
         public Vector3d XAxis { get; }
         public Vector3d YAxis { get; }
         public Vector3d ZAxis => Vector3d.CrossProduct(XAxis, YAxis);
-        public static Plane WorldXY => new Plane(new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
-        public static Plane WorldYZ => new Plane(new Vector3d(0, 1, 0), new Vector3d(0, 0, 1));
-        public static Plane WorldZX => new Plane(new Vector3d(0, 0, 1), new Vector3d(1, 0, 0));
+        public static Plane WorldXY => new Plane(Vector3d.XAxis, Vector3d.YAxis);
+        public static Plane WorldYZ => new Plane(Vector3d.YAxis, Vector3d.ZAxis);
+        public static Plane WorldZX => new Plane(Vector3d.ZAxis, Vector3d.XAxis);
         internal double DistanceTo(Point3d p) => (p - Origin) * ZAxis;
         internal double[] Coordinates(Point3d p) => new[] { (p - Origin) * XAxis, (p - Origin) * YAxis };
     }
